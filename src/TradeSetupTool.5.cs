@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Xml.Serialization;
 using System.Windows;
 using System.Windows.Controls;
@@ -37,7 +38,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 
         private void DrawPriceText(Point point, double price, string text, NinjaTrader.Gui.Stroke stroke, ChartControl chartControl, ChartPanel chartPanel, ChartScale chartScale)
         {
-            if (!IsSelected && TextVisibility == TEXT_VISIBILITY.ONLY_SELECTED) return;
+            if (!IsSelected && TextVisibility == TEXT_VISIBILITY.WhenSelected) return;
 
             ChartBars attachedToChartBars = GetAttachedToChartBars();
 
@@ -293,6 +294,38 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
             {
                 this.DebugMessage("_chartWindow not found");
             }
+        }
+
+        /// <summary>
+        /// Follows the account chosen in Chart Trader: moves the fill and position subscriptions to it,
+        /// takes its open position in this instrument and enables Submit Entry only while an account is set.
+        /// </summary>
+        private void SetAccount()
+        {
+            var account = _chartTraderAccountSelector.SelectedAccount;
+
+            if (account == _account)
+                return;
+
+            if (_account != null)
+            {
+                _account.ExecutionUpdate -= OnAccountExecutionUpdate;
+                _account.PositionUpdate -= OnAccountPositionUpdate;
+            }
+
+            _account = account;
+            _position = null;
+
+            if (_account == null)
+            {
+                DisableSubmitEntryMenuItem();
+                return;
+            }
+
+            _account.ExecutionUpdate += OnAccountExecutionUpdate;
+            _account.PositionUpdate += OnAccountPositionUpdate;
+            _position = _account.Positions.FirstOrDefault(IsPositionOfInstrument);
+            EnableSubmitEntryMenuItem();
         }
 
         private bool IsPositionOfInstrument(Position p)

@@ -251,7 +251,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
         {
             get
             {
-                if (QuantityCalculation == QUANTITY_MODE.Fixed)
+                if (QuantityCalculation == QUANTITY_MODE.FixedContracts)
                 {
                     return FixedContracts;
                 }
