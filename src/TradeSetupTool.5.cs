@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using NinjaTrader.Cbi;
+using NinjaTrader.Data;
 using NinjaTrader.Gui;
 using NinjaTrader.Gui.Chart;
 using NinjaTrader.Gui.Tools;
@@ -35,6 +36,74 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
         }
 
         #region Renders
+
+        public override void OnRender(ChartControl chartControl, ChartScale chartScale)
+        {
+            // The chart is first known here, so the menu item, the Chart Trader account and the
+            // market data are joined once, at the first render.
+            if (_chartControl == null)
+            {
+                _chartControl = chartControl;
+
+                miSeparator = new Separator();
+                miSubmitEntry = new MenuItem { Header = "Submit Entry" };
+                miSubmitEntry.Click += miSubmitEntry_Click;
+                _chartControl.ContextMenuOpening += ChartControl_ContextMenuOpening;
+                _chartControl.ContextMenuClosing += ChartControl_ContextMenuClosing;
+
+                HookChartTraderAccountSelector();
+
+                if (_instrument != null)
+                {
+                    _marketData = new MarketData(_instrument);
+                    _marketData.Update += OnMarketData;
+                }
+            }
+
+            // Nothing is drawn until the first click has placed the entry.
+            if (EntryAnchor.IsEditing)
+                return;
+
+            ChartPanel chartPanel = chartControl.ChartPanels[chartScale.PanelIndex];
+            Point entry = EntryAnchor.GetPoint(chartControl, chartPanel, chartScale);
+            Point stopLoss = StopLossAnchor.GetPoint(chartControl, chartPanel, chartScale);
+            Point profitTarget = ProfitTargetAnchor.GetPoint(chartControl, chartPanel, chartScale);
+            double right = WidthAnchor.GetPoint(chartControl, chartPanel, chartScale).X;
+
+            // Zones and lines span from the entry to the width handle.
+            if (FillZones)
+            {
+                DrawZone(entry, stopLoss.Y, right, StopLossLineStroke);
+                DrawZone(entry, profitTarget.Y, right, TargetLineStroke);
+            }
+
+            DrawLevelLine(entry.X, entry.Y, right, EntryLineStroke);
+            DrawLevelLine(entry.X, stopLoss.Y, right, StopLossLineStroke);
+            DrawLevelLine(entry.X, profitTarget.Y, right, TargetLineStroke);
+
+            DrawPriceText(entry, _entryLevelPrice, GetEntryString(), EntryLineStroke, chartControl, chartPanel, chartScale);
+            DrawPriceText(stopLoss, _stopLossPrice, GetStopLossString(), StopLossLineStroke, chartControl, chartPanel, chartScale);
+            DrawPriceText(profitTarget, _profitTargetPrice, GetTargetString(), TargetLineStroke, chartControl, chartPanel, chartScale);
+        }
+
+        private void DrawZone(Point entry, double levelY, double right, NinjaTrader.Gui.Stroke stroke)
+        {
+            var brush = stroke.Brush.ToDxBrush(RenderTarget);
+            brush.Opacity = ZonesOpacity / 100f;
+
+            RenderTarget.FillRectangle(new SharpDX.RectangleF((float)entry.X, (float)Math.Min(entry.Y, levelY), (float)(right - entry.X), (float)Math.Abs(levelY - entry.Y)), brush);
+
+            brush.Dispose();
+        }
+
+        private void DrawLevelLine(double left, double y, double right, NinjaTrader.Gui.Stroke stroke)
+        {
+            var brush = stroke.Brush.ToDxBrush(RenderTarget);
+
+            RenderTarget.DrawLine(new SharpDX.Vector2((float)left, (float)y), new SharpDX.Vector2((float)right, (float)y), brush, stroke.Width);
+
+            brush.Dispose();
+        }
 
         private void DrawPriceText(Point point, double price, string text, NinjaTrader.Gui.Stroke stroke, ChartControl chartControl, ChartPanel chartPanel, ChartScale chartScale)
         {

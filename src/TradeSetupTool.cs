@@ -154,6 +154,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
         private Separator miSeparator;
         private MenuItem miSubmitEntry;
 
+        private NinjaTrader.Data.MarketData _marketData;
         private double _ask;
         private double _bid;
         private double _last;

@@ -26,6 +26,73 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 	public partial class TradeSetupTool : DrawingTool
 	{
 		#region Event handlers
+		protected override void OnStateChange()
+		{
+			if (State == State.SetDefaults)
+			{
+				Name = "Trade Setup Tool";
+				DrawingState = DrawingState.Building;
+				
+				// The first click places entry and width, the second the stop and the target.
+				EntryAnchor = new ChartAnchor { IsEditing = true, DisplayName = "Entry" };
+				StopLossAnchor = new ChartAnchor { IsEditing = true, DisplayName = "Stop Loss" };
+				ProfitTargetAnchor = new ChartAnchor { IsEditing = true, DisplayName = "Profit Target" };
+				WidthAnchor = new ChartAnchor { IsEditing = true, DisplayName = "Width" };
+				
+				DebugInfo = false;
+				
+				VisibleInfoDirection = true;
+				VisibleInfoRangePoints = true;
+				VisibleInfoRangeTicks = true;
+				VisibleInfoQuantity = true;
+				VisibleInfoAmount = true;
+				VisibleInfoCommission = true;
+				VisibleInfoRR = true;
+				
+				QuantityCalculation = QUANTITY_MODE.FixedContracts;
+				FixedContracts = 1;
+				RiskPerTrade = 100;
+				
+				EntryLineStroke = new Stroke(Brushes.DodgerBlue, DashStyleHelper.Solid, 2);
+				StopLossLineStroke = new Stroke(Brushes.Red, DashStyleHelper.Solid, 2);
+				TargetLineStroke = new Stroke(Brushes.LimeGreen, DashStyleHelper.Solid, 2);
+				FillZones = true;
+				ZonesOpacity = 20;
+				TextVisibility = TEXT_VISIBILITY.AlwaysVisible;
+				TextAlignment = TEXT_ALIGNMENT.Center;
+				TextFont = new SimpleFont("Arial", 12);
+			}
+			else if (State == State.Terminated)
+			{
+				// Undoes the subscriptions of the first render and of SetAccount.
+				if (_marketData != null)
+					_marketData.Update -= OnMarketData;
+				
+				if (_account != null)
+				{
+					_account.ExecutionUpdate -= OnAccountExecutionUpdate;
+					_account.PositionUpdate -= OnAccountPositionUpdate;
+				}
+				
+				if (_chartControl == null)
+					return;
+				
+				_chartControl.Dispatcher.InvokeAsync((Action)(() =>
+				{
+					_chartControl.ContextMenuOpening -= ChartControl_ContextMenuOpening;
+					_chartControl.ContextMenuClosing -= ChartControl_ContextMenuClosing;
+					miSubmitEntry.Click -= miSubmitEntry_Click;
+					
+					if (_chartTraderAccountSelector != null)
+					{
+						// InitAccount may have hooked the selector a second time.
+						_chartTraderAccountSelector.SelectionChanged -= chartTraderAccountSelector_SelectionChanged;
+						_chartTraderAccountSelector.SelectionChanged -= chartTraderAccountSelector_SelectionChanged;
+					}
+				}));
+			}
+		}
+		
 		private void ChartControl_ContextMenuClosing(object sender, ContextMenuEventArgs e)
 		{
 			// Both items are removed on close and re-added on open, so they show only while the
