@@ -28,14 +28,10 @@ namespace NinjaTrader.Gui
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class CategoryOrderAttribute : Attribute
     {
+        // The host's property grid reads the arguments from the metadata.
         public CategoryOrderAttribute(string category, int order)
         {
-            Category = category;
-            Order = order;
         }
-
-        public string Category { get; }
-        public int Order { get; }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
@@ -43,10 +39,7 @@ namespace NinjaTrader.Gui
     {
         public PropertyEditorAttribute(string editorKey)
         {
-            EditorKey = editorKey;
         }
-
-        public string EditorKey { get; }
     }
 
     public static class DxExtensions
