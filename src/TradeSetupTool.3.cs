@@ -94,8 +94,8 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio {
 						_filled = _filled - e.Quantity;
 						DebugMessage(string.Format("OnAccountExecutionUpdate === Filled {0}", _filled), false, false);
 						
-						// Partial stop fills leave the target working; it is cancelled only when
-						// the filled count reaches zero.
+						// A partial stop fill resizes the target to what is still filled, so the
+						// target cannot overfill; it is cancelled once the filled count reaches zero.
 						if(_filled == 0)
 						{
 							if(_profitTarget != null && IsActiveOrder(_profitTarget))
@@ -105,6 +105,14 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio {
 							
 								_account.Cancel(new [] { _profitTarget }); 
 							}
+						}
+						else if(_filled > 0 && _profitTarget != null && IsActiveOrder(_profitTarget) && _profitTarget.Quantity != _filled)
+						{
+							DebugMessage(string.Format("OnAccountExecutionUpdate === Change \"{0}\" {1} @ {2} to {3} @ {4} due Quantity",
+								_profitTarget.Name, _profitTarget.Quantity, _profitTarget.LimitPrice, _filled, _profitTarget.LimitPrice), false, false);
+							
+							_profitTarget.QuantityChanged = _filled;
+							_account.Change(new [] { _profitTarget });
 						}
 				}
 				else if(e.Execution.Name.Contains("Target"))
@@ -121,6 +129,15 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio {
 							
 								_account.Cancel(new [] { _stopLoss }); 
 							}
+						}
+						// A partial target fill likewise resizes the stop, so it cannot overfill.
+						else if(_filled > 0 && _stopLoss != null && IsActiveOrder(_stopLoss) && _stopLoss.Quantity != _filled)
+						{
+							DebugMessage(string.Format("OnAccountExecutionUpdate === Change \"{0}\" {1} @ {2} to {3} @ {4} due Quantity",
+								_stopLoss.Name, _stopLoss.Quantity, _stopLoss.StopPrice, _filled, _stopLoss.StopPrice), false, false);
+							
+							_stopLoss.QuantityChanged = _filled;
+							_account.Change(new [] { _stopLoss });
 						}
 
 				}
@@ -272,7 +289,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio {
 									if(_filled > 0)
 									{
 										DebugMessage(string.Format("OnAccountExecutionUpdate === Change \"{0}\" {1} @ {2} to {3} @ {4} due Quantity",
-											_profitTarget.Name, _profitTarget.Quantity, _profitTarget.StopPrice, _filled, _profitTarget.LimitPrice), false, false); 
+											_profitTarget.Name, _profitTarget.Quantity, _profitTarget.LimitPrice, _filled, _profitTarget.LimitPrice), false, false); 
 			
 										_profitTarget.QuantityChanged = _filled;
 					  				   _account.Change(new [] { _profitTarget });

@@ -294,12 +294,12 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
                 text += _instrument != null ? String.Format("{0} ", _instrument.MasterInstrument.FormatPrice(numTicks)) : "";
                 if (VisibleInfoRangeTicks)
                 {
-                    text += String.Format("{0}T ", (int)(Math.Round(numTicks / _tickSize)));
+                    text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(numTicks / _tickSize))) : "";
                 }
             }
             else if (VisibleInfoRangeTicks)
             {
-                text += String.Format("{0}T ", (int)(Math.Round(numTicks / _tickSize)));
+                text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(numTicks / _tickSize))) : "";
             }
 
             if (VisibleInfoAmount)

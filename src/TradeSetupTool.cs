@@ -293,9 +293,10 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
             {
                 return true;
             }
-            // Visible when any anchor's time lies inside the shown range; a box whose anchors all
-            // sit outside the range while it spans across it is treated as hidden.
-            return Anchors.Any(a => a.Time >= firstTimeOnChart && a.Time <= lastTimeOnChart);
+            // Visible when any anchor's time lies inside the shown range, or when the anchors lie
+            // on both sides of it, as for a box that spans across the whole range.
+            return Anchors.Any(a => a.Time >= firstTimeOnChart && a.Time <= lastTimeOnChart)
+                || (Anchors.Min(a => a.Time) < firstTimeOnChart && Anchors.Max(a => a.Time) > lastTimeOnChart);
         }
 
         private Rect GetAnchorsRect(ChartControl chartControl, ChartScale chartScale)
