@@ -293,10 +293,9 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
             {
                 return true;
             }
-            // Visible when any anchor's time lies inside the shown range, or when the anchors lie
-            // on both sides of it, as for a box that spans across the whole range.
-            return Anchors.Any(a => a.Time >= firstTimeOnChart && a.Time <= lastTimeOnChart)
-                || (Anchors.Min(a => a.Time) < firstTimeOnChart && Anchors.Max(a => a.Time) > lastTimeOnChart);
+            // Visible when the anchors' time span overlaps the shown range: an anchor inside it, or
+            // a box that spans across the whole range.
+            return Anchors.Min(a => a.Time) <= lastTimeOnChart && Anchors.Max(a => a.Time) >= firstTimeOnChart;
         }
 
         private Rect GetAnchorsRect(ChartControl chartControl, ChartScale chartScale)
