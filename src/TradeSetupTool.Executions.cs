@@ -164,7 +164,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio {
 							{	
 									
 								string name = "Stop Loss";
-								if(_dir == 1) // Long
+								if(_dir == LONG)
 								{
 									var price = _stopLossPrice;
 									// A sell stop at or above the bid would be on the wrong side
@@ -233,7 +233,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio {
 							if(_profitTarget == null)
 							{	
 								string name = "Profit Target";
-								if(_dir == 1)
+								if(_dir == LONG)
 								{ 
 									// Long
 									var price = _profitTargetPrice;

@@ -51,9 +51,9 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
                         // example, entry 100 and stop 98 give a risk of 2 and a target of 104,
                         // while a stop at 102 gives a target of 96.
                         if (EntryAnchor.Price > StopLossAnchor.Price)
-                            ProfitTargetAnchor.Price = _instrument.MasterInstrument.RoundToTickSize(EntryAnchor.Price + (EntryAnchor.Price - StopLossAnchor.Price) * 2); // default value
+                            ProfitTargetAnchor.Price = _instrument.MasterInstrument.RoundToTickSize(EntryAnchor.Price + (EntryAnchor.Price - StopLossAnchor.Price) * _rr); // default value
                         else
-                            ProfitTargetAnchor.Price = _instrument.MasterInstrument.RoundToTickSize(EntryAnchor.Price - (StopLossAnchor.Price - EntryAnchor.Price) * 2); // default value
+                            ProfitTargetAnchor.Price = _instrument.MasterInstrument.RoundToTickSize(EntryAnchor.Price - (StopLossAnchor.Price - EntryAnchor.Price) * _rr); // default value
 
                         ProfitTargetAnchor.IsEditing = false;
                     }

@@ -78,7 +78,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
                 // below the bid means a limit, above the ask means a buy stop, and anywhere from
                 // bid to ask means a market order. Example: bid 100.00, ask 100.25, entry 99.50
                 // gives a buy limit; entry 101.00 gives a buy stop; entry 100.10 goes to market.
-                if (_dir == 1)
+                if (_dir == LONG)
                 {
                     string entryMessage = "Long Entry #" + _shortId;
 
@@ -104,7 +104,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
                         _account.Submit(new Order[] { _entryOrder });
                     }
                 }
-                else if (_dir == -1)
+                else if (_dir == SHORT)
                 {
                     string entryMessage = "Short Entry #" + _shortId;
 
