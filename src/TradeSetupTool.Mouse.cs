@@ -132,21 +132,19 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 
                         if(_editingAnchor == EntryAnchor)
                         {
-                            double averageMinMax;
+                            double price;
 
                             // The entry is clamped strictly between stop and target, one tick
                             // inside each, so neither handle can be crossed or equalled. For
                             // example, with stop 98, target 104 and tick 0.25, a long entry stays
                             // within 98.25 to 103.75.
                             if (EntryAnchor.Price > StopLossAnchor.Price)
-                                averageMinMax = (Math.Max(StopLossAnchor.Price + _tickSize, Math.Min(ProfitTargetAnchor.Price - _tickSize, dataPoint.Price)
-                                    )
-                                );
+                                price = Math.Max(StopLossAnchor.Price + _tickSize, Math.Min(ProfitTargetAnchor.Price - _tickSize, dataPoint.Price));
                             else
-                                averageMinMax = Math.Max(ProfitTargetAnchor.Price + _tickSize, Math.Min(StopLossAnchor.Price - _tickSize, dataPoint.Price));
+                                price = Math.Max(ProfitTargetAnchor.Price + _tickSize, Math.Min(StopLossAnchor.Price - _tickSize, dataPoint.Price));
 
                             dataPoint.CopyDataValues(EntryAnchor);
-                            EntryAnchor.Price = _instrument.MasterInstrument.RoundToTickSize(averageMinMax);
+                            EntryAnchor.Price = _instrument.MasterInstrument.RoundToTickSize(price);
 
                             // Moving the entry drags the width level and the time of stop and
                             // target with it, keeping the whole setup aligned on one vertical.

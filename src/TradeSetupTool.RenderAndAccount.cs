@@ -113,44 +113,41 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 
             if (attachedToChartBars == null) return;
 
-            var textPrice = text;
+            Point entry = EntryAnchor.GetPoint(chartControl, chartPanel, chartScale);
+            Point width = WidthAnchor.GetPoint(chartControl, chartPanel, chartScale);
+            var textFormat = TextFont.ToDirectWriteTextFormat();
+            textFormat.TextAlignment = SharpDX.DirectWrite.TextAlignment.Center;
+            textFormat.ParagraphAlignment = SharpDX.DirectWrite.ParagraphAlignment.Center;
+            textFormat.WordWrapping = SharpDX.DirectWrite.WordWrapping.NoWrap;
 
-            Point y = EntryAnchor.GetPoint(chartControl, chartPanel, chartScale);
-            Point p1 = StopLossAnchor.GetPoint(chartControl, chartPanel, chartScale);
-            Point p2 = WidthAnchor.GetPoint(chartControl, chartPanel, chartScale);
-            var _textFormat = TextFont.ToDirectWriteTextFormat();
-            _textFormat.TextAlignment = SharpDX.DirectWrite.TextAlignment.Center;
-            _textFormat.ParagraphAlignment = SharpDX.DirectWrite.ParagraphAlignment.Center;
-            _textFormat.WordWrapping = SharpDX.DirectWrite.WordWrapping.NoWrap;
-
-            SharpDX.DirectWrite.TextLayout txtLayout = new SharpDX.DirectWrite.TextLayout(Core.Globals.DirectWriteFactory, textPrice, _textFormat, chartPanel.H, _textFormat.FontSize);
+            SharpDX.DirectWrite.TextLayout txtLayout = new SharpDX.DirectWrite.TextLayout(Core.Globals.DirectWriteFactory, text, textFormat, chartPanel.H, textFormat.FontSize);
 
             switch (TextAlignment)
             {
                 case TEXT_ALIGNMENT.Left:
                     // Left-aligned labels start 2 pixels right of the entry anchor's X; the
                     // anchor's Y is not used, so the label keeps the Y of the point passed in.
-                    point.X = y.X + ((double)2);
+                    point.X = entry.X + 2;
                     break;
                 case TEXT_ALIGNMENT.Right:
                     // Right-aligned labels end 4 pixels left of the width anchor, which matches
                     // the 4 pixels of padding added to the background rectangle below.
-                    point.X = p2.X - ((double)txtLayout.Metrics.Width) - ((double)4);
+                    point.X = width.X - txtLayout.Metrics.Width - 4;
                     break;
                 case TEXT_ALIGNMENT.Center:
                     // Centre alignment puts the midpoint of the text between the entry and width
                     // anchors. For example, anchors at X 100 and 300 with 60-pixel-wide text give
                     // a left edge of 200 - 30 = 170.
-                    point.X = ((y.X + p2.X) / 2) - (((double)txtLayout.Metrics.Width) / 2);
+                    point.X = (entry.X + width.X) / 2 - txtLayout.Metrics.Width / 2;
                     break;
             }
 
             // The label's vertical centre sits on the price line, so half the text height is
             // subtracted from the incoming Y.
-            point.Y = point.Y - (((double)txtLayout.Metrics.Height) / 2);
+            point.Y = point.Y - txtLayout.Metrics.Height / 2;
 
-            var contrastTextBrush = GetContrastTextBrush(stroke.Brush).ToDxBrush(base.RenderTarget);
-            var whitespaceBrush = stroke.Brush.ToDxBrush(base.RenderTarget);
+            var contrastTextBrush = GetContrastTextBrush(stroke.Brush).ToDxBrush(RenderTarget);
+            var backgroundBrush = stroke.Brush.ToDxBrush(RenderTarget);
 
             // Only centred labels get rounded caps. The circles sit on the left and right edges of
             // the background rectangle, and their radius is half of its height (text height + 2).
@@ -161,34 +158,29 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
                 float circleRadius = (txtLayout.Metrics.Height + 2) / 2;
 
                 var leftCircle = new SharpDX.Direct2D1.Ellipse(new SharpDX.Vector2(circleX, centerPointY), circleRadius, circleRadius);
-                RenderTarget.FillEllipse(leftCircle, whitespaceBrush);
+                RenderTarget.FillEllipse(leftCircle, backgroundBrush);
 
                 // The right circle is centred on the rectangle's right edge, whose width is text
                 // width + 4.
                 circleX = circleX + txtLayout.Metrics.Width + 4;
                 var rightCircle = new SharpDX.Direct2D1.Ellipse(new SharpDX.Vector2(circleX, centerPointY), circleRadius, circleRadius);
-                RenderTarget.FillEllipse(rightCircle, whitespaceBrush);
+                RenderTarget.FillEllipse(rightCircle, backgroundBrush);
             }
 
-            float rootSquareX = (float)point.X;
-            float rootSquareY = (float)point.Y;
-            float rootSquareWidth = txtLayout.Metrics.Width + 4;
-            float rootSquareHeight = txtLayout.Metrics.Height + 2;
+            var backgroundRect = new SharpDX.RectangleF((float)point.X, (float)point.Y, txtLayout.Metrics.Width + 4, txtLayout.Metrics.Height + 2);
 
-            var rootSquare = new SharpDX.RectangleF(rootSquareX, rootSquareY, rootSquareWidth, rootSquareHeight);
-
-            RenderTarget.FillRectangle(rootSquare, whitespaceBrush);
+            RenderTarget.FillRectangle(backgroundRect, backgroundBrush);
 
             // Text is drawn into the padded rectangle with centred alignment, so the padding is
             // split evenly around the text.
-            RenderTarget.DrawText(textPrice, _textFormat, rootSquare, contrastTextBrush);
+            RenderTarget.DrawText(text, textFormat, backgroundRect, contrastTextBrush);
 
             // These SharpDX objects are created on every call, so they are disposed here to avoid
             // leaking native resources each frame.
             contrastTextBrush.Dispose();
-            whitespaceBrush.Dispose();
+            backgroundBrush.Dispose();
             txtLayout.Dispose();
-            _textFormat.Dispose();
+            textFormat.Dispose();
         }
 
         private System.Windows.Media.Brush GetContrastTextBrush(System.Windows.Media.Brush background)
@@ -252,25 +244,25 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
         {
             string text = "STOP ";
 
-            // Despite its name, numTicks holds the distance in price points. The tick count is
-            // derived further down by dividing by _tickSize.
-            var numTicks = Math.Abs(_entryLevelPrice - _stopLossPrice);
+            // The distance is in price points; the tick count is derived further down by dividing
+            // by _tickSize.
+            var points = Math.Abs(_entryLevelPrice - _stopLossPrice);
             // The stop amount is negated so it displays as a loss. For example, 2 points * 3
             // contracts * 50 per point gives -300. With no instrument the amount is 0.
-            var rangeProductValue = -1 * numTicks * _positionCalculatedQty * (_instrument != null ? _instrument.MasterInstrument.PointValue : 0);
+            var rangeProductValue = -1 * points * _positionCalculatedQty * (_instrument != null ? _instrument.MasterInstrument.PointValue : 0);
 
             if (VisibleInfoRangePoints)
             {
-                text += _instrument != null ? String.Format("{0} ", _instrument.MasterInstrument.FormatPrice(numTicks)) : "";
+                text += _instrument != null ? String.Format("{0} ", _instrument.MasterInstrument.FormatPrice(points)) : "";
                 if (VisibleInfoRangeTicks)
                 {
                     // The tick count is rounded before the int cast so that floating-point error
                     // such as 7.9999 shows as 8 ticks rather than 7.
-                    text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(numTicks / _tickSize))) : "";
+                    text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(points / _tickSize))) : "";
                 }
             } else if (VisibleInfoRangeTicks)
             {
-                text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(numTicks / _tickSize))) : "";
+                text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(points / _tickSize))) : "";
             }
 
             if (VisibleInfoAmount)
@@ -285,21 +277,21 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
         {
             string text = "TARGET ";
             
-            var numTicks = Math.Abs(_entryLevelPrice - _profitTargetPrice);
+            var points = Math.Abs(_entryLevelPrice - _profitTargetPrice);
             // The target amount keeps a positive sign, which mirrors the negated stop amount.
-            var rangeProductValue = numTicks * _positionCalculatedQty * (_instrument != null ? _instrument.MasterInstrument.PointValue : 0);
+            var rangeProductValue = points * _positionCalculatedQty * (_instrument != null ? _instrument.MasterInstrument.PointValue : 0);
             
             if (VisibleInfoRangePoints)
             {
-                text += _instrument != null ? String.Format("{0} ", _instrument.MasterInstrument.FormatPrice(numTicks)) : "";
+                text += _instrument != null ? String.Format("{0} ", _instrument.MasterInstrument.FormatPrice(points)) : "";
                 if (VisibleInfoRangeTicks)
                 {
-                    text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(numTicks / _tickSize))) : "";
+                    text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(points / _tickSize))) : "";
                 }
             }
             else if (VisibleInfoRangeTicks)
             {
-                text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(numTicks / _tickSize))) : "";
+                text += _tickSize > 0 ? String.Format("{0}T ", (int)(Math.Round(points / _tickSize))) : "";
             }
 
             if (VisibleInfoAmount)

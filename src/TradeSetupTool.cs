@@ -313,17 +313,15 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
             var profitTarget = ProfitTargetAnchor.GetPoint(chartControl, chartPanel, chartScale, false);
             var width = WidthAnchor.GetPoint(chartControl, chartPanel, chartScale, false);
 
-            // The names are swapped: h is the horizontal extent from entry to the width handle and
-            // w is the vertical span between stop and target. The rectangle always starts at the
-            // entry X, so a width handle left of entry still yields a rectangle extending to the
-            // right.
-            var h = Math.Abs(width.X - entry.X);
+            // The rectangle always starts at the entry X, so a width handle left of entry still
+            // yields a rectangle extending to the right.
+            var boxWidth = Math.Abs(width.X - entry.X);
             // The box spans only stop and target in Y; entry is assumed to lie between them.
             var miny = Math.Min(stopLoss.Y, profitTarget.Y);
             var maxy = Math.Max(stopLoss.Y, profitTarget.Y);
-            var w = Math.Abs(maxy - miny);
+            var boxHeight = Math.Abs(maxy - miny);
 
-            return new Rect(entry.X, miny, h, w);
+            return new Rect(entry.X, miny, boxWidth, boxHeight);
         }
 
         public override Cursor GetCursor(NinjaTrader.Gui.Chart.ChartControl chartControl, NinjaTrader.Gui.Chart.ChartPanel chartPanel, NinjaTrader.Gui.Chart.ChartScale chartScale, System.Windows.Point point)
