@@ -39,7 +39,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio {
 				_executionsIds.Add(e.ExecutionId);
 				
 				// Quantity before this fill, used below to detect the move from open to flat.
-				var positionRealQty = _positionRealQty;
+				var previousPositionRealQty = _positionRealQty;
 
 				if (e.MarketPosition == MarketPosition.Long)
 					_positionRealQty = _positionRealQty + e.Quantity;
@@ -50,7 +50,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio {
 				
 				// Unlocks only on the change from nonzero to zero, not on every fill made while
 				// already flat.
-				if(positionRealQty != 0 && _positionRealQty == 0 && IsLocked)
+				if(previousPositionRealQty != 0 && _positionRealQty == 0 && IsLocked)
 				{
 					DebugMessage(string.Format("OnAccountExecutionUpdate === _positionRealQty: {0} IsLocked: {1}", _positionRealQty, IsLocked), false, false);
 					IsLocked = false;

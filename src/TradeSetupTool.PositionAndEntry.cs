@@ -56,8 +56,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
                     return;
                 }
 
-                var amount = _positionCalculatedQty;
-                if (amount == 0)
+                if (_positionCalculatedQty == 0)
                 {
                     DebugMessage($"SubmitEntry === Calculated Quantity is 0", true, true);
                     return;
@@ -80,55 +79,55 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
                 // gives a buy limit; entry 101.00 gives a buy stop; entry 100.10 goes to market.
                 if (_dir == LONG)
                 {
-                    string entryMessage = "Long Entry #" + _shortId;
+                    string entryName = "Long Entry #" + _shortId;
 
                     if (_entryLevelPrice < _bid)
                     {
-                        DebugMessage($"SubmitEntry === Submit Buy Limit \"{entryMessage}\" {_positionCalculatedQty} @ {_entryLevelPrice}", false, false);
+                        DebugMessage($"SubmitEntry === Submit Buy Limit \"{entryName}\" {_positionCalculatedQty} @ {_entryLevelPrice}", false, false);
 
-                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.Buy, OrderType.Limit, TimeInForce.Gtc, _positionCalculatedQty, _entryLevelPrice, 0, "", entryMessage, null);
+                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.Buy, OrderType.Limit, TimeInForce.Gtc, _positionCalculatedQty, _entryLevelPrice, 0, "", entryName, null);
                         _account.Submit(new Order[] { _entryOrder });
                     }
                     else if (_entryLevelPrice > _ask)
                     {
-                        DebugMessage($"SubmitEntry === Submit Buy Stop \"{entryMessage}\" {_positionCalculatedQty} @ {_entryLevelPrice}", false, false);
+                        DebugMessage($"SubmitEntry === Submit Buy Stop \"{entryName}\" {_positionCalculatedQty} @ {_entryLevelPrice}", false, false);
 
-                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.Buy, OrderType.StopMarket, TimeInForce.Gtc, _positionCalculatedQty, 0, _entryLevelPrice, "", entryMessage, null);
+                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.Buy, OrderType.StopMarket, TimeInForce.Gtc, _positionCalculatedQty, 0, _entryLevelPrice, "", entryName, null);
                         _account.Submit(new Order[] { _entryOrder });
                     }
                     else
                     {
-                        DebugMessage($"SubmitEntry === Submit Buy Market \"{entryMessage}\" {_positionCalculatedQty} @ {_last}", false, false);
+                        DebugMessage($"SubmitEntry === Submit Buy Market \"{entryName}\" {_positionCalculatedQty} @ {_last}", false, false);
 
-                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Gtc, _positionCalculatedQty, 0, 0, "", entryMessage, null);
+                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.Buy, OrderType.Market, TimeInForce.Gtc, _positionCalculatedQty, 0, 0, "", entryName, null);
                         _account.Submit(new Order[] { _entryOrder });
                     }
                 }
                 else if (_dir == SHORT)
                 {
-                    string entryMessage = "Short Entry #" + _shortId;
+                    string entryName = "Short Entry #" + _shortId;
 
                     // The short side mirrors the long: above the ask means a sell limit, below the
                     // bid means a sell stop, and a price inside the spread goes to market.
                     if (_entryLevelPrice > _ask)
                     {
-                        DebugMessage($"SubmitEntry === Submit Sell Limit \"{entryMessage}\" {_positionCalculatedQty} @ {_entryLevelPrice}", false, false);
+                        DebugMessage($"SubmitEntry === Submit Sell Limit \"{entryName}\" {_positionCalculatedQty} @ {_entryLevelPrice}", false, false);
 
-                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.SellShort, OrderType.Limit, TimeInForce.Gtc, _positionCalculatedQty, _entryLevelPrice, 0, "", entryMessage, null);
+                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.SellShort, OrderType.Limit, TimeInForce.Gtc, _positionCalculatedQty, _entryLevelPrice, 0, "", entryName, null);
                         _account.Submit(new Order[] { _entryOrder });
                     }
                     else if (_entryLevelPrice < _bid)
                     {
-                        DebugMessage($"SubmitEntry === Submit Sell Stop \"{entryMessage}\" {_positionCalculatedQty} @ {_entryLevelPrice}", false, false);
+                        DebugMessage($"SubmitEntry === Submit Sell Stop \"{entryName}\" {_positionCalculatedQty} @ {_entryLevelPrice}", false, false);
 
-                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.SellShort, OrderType.StopMarket, TimeInForce.Gtc, _positionCalculatedQty, 0, _entryLevelPrice, "", entryMessage, null);
+                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.SellShort, OrderType.StopMarket, TimeInForce.Gtc, _positionCalculatedQty, 0, _entryLevelPrice, "", entryName, null);
                         _account.Submit(new Order[] { _entryOrder });
                     }
                     else
                     {
-                        DebugMessage($"SubmitEntry === Submit Sell Market \"{entryMessage}\" {_positionCalculatedQty} @ {_last}", false, false);
+                        DebugMessage($"SubmitEntry === Submit Sell Market \"{entryName}\" {_positionCalculatedQty} @ {_last}", false, false);
 
-                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.SellShort, OrderType.Market, TimeInForce.Gtc, _positionCalculatedQty, 0, 0, "", entryMessage, null);
+                        _entryOrder = _account.CreateOrder(_instrument, OrderAction.SellShort, OrderType.Market, TimeInForce.Gtc, _positionCalculatedQty, 0, 0, "", entryName, null);
                         _account.Submit(new Order[] { _entryOrder });
                     }
                 }
