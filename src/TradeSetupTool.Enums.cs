@@ -16,10 +16,6 @@ using SharpDX.Direct2D1;
 
 namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 {
-	[CategoryOrder("General", 10)]
-	[CategoryOrder("Visible Info", 20)]
-	[CategoryOrder("Trade Settings", 30)]
-	[CategoryOrder("Visual", 40)]
 	public partial class TradeSetupTool : DrawingTool
 	{
 		public enum TEXT_VISIBILITY
@@ -93,14 +89,13 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 			/// </summary>
 			public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
 			{
-				DescriptionAttribute attribute = new DescriptionAttribute();
 				List<string> descriptions = new List<string>();
 
 				// Iterate through all enum values and add their descriptions to the dropdown list
 				foreach (object value in Enum.GetValues(enumType))
 				{
 					System.Reflection.FieldInfo fi = enumType.GetField(value.ToString());
-					attribute = (DescriptionAttribute)System.Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
+					DescriptionAttribute attribute = (DescriptionAttribute)System.Attribute.GetCustomAttribute(fi, typeof(DescriptionAttribute));
 
 					if (attribute != null)
 						descriptions.Add(attribute.Description);
