@@ -77,7 +77,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 				if (_chartControl == null)
 					return;
 				
-				_chartControl.Dispatcher.InvokeAsync((Action)(() =>
+				_chartControl.Dispatcher.InvokeAsync(() =>
 				{
 					_chartControl.ContextMenuOpening -= ChartControl_ContextMenuOpening;
 					_chartControl.ContextMenuClosing -= ChartControl_ContextMenuClosing;
@@ -89,7 +89,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 						_chartTraderAccountSelector.SelectionChanged -= chartTraderAccountSelector_SelectionChanged;
 						_chartTraderAccountSelector.SelectionChanged -= chartTraderAccountSelector_SelectionChanged;
 					}
-				}));
+				});
 			}
 		}
 		
@@ -132,7 +132,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 					
 				// The account selector lives in the chart window's visual tree, so the lookup runs
 				// on the chart's dispatcher thread.
-				_chartControl.Dispatcher.InvokeAsync((Action)(() =>
+				_chartControl.Dispatcher.InvokeAsync(() =>
 				{
 					Chart chartWindow = System.Windows.Window.GetWindow(_chartControl.Parent) as Chart;
 					
@@ -152,7 +152,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 					}
 					else
 						DebugMessage("_chartWindow not found");
-				}));
+				});
 				
 				// Set as soon as the lookup is queued, not when it succeeds, so a missing window
 				// or selector is not retried on later calls.
