@@ -132,27 +132,7 @@ namespace NinjaTrader.NinjaScript.DrawingTools.ixvivik_studio
 					
 				// The account selector lives in the chart window's visual tree, so the lookup runs
 				// on the chart's dispatcher thread.
-				_chartControl.Dispatcher.InvokeAsync(() =>
-				{
-					Chart chartWindow = System.Windows.Window.GetWindow(_chartControl.Parent) as Chart;
-					
-					if (chartWindow != null)
-					{
-						_chartTraderAccountSelector = chartWindow.FindFirst("ChartTraderControlAccountSelector") as AccountSelector;
-						
-						if (_chartTraderAccountSelector != null)
-						{
-							// Follows later account changes in the chart's trading panel;
-							// SetAccount also runs once now for the current choice.
-							_chartTraderAccountSelector.SelectionChanged += chartTraderAccountSelector_SelectionChanged;
-							SetAccount();
-						}
-						else
-							DebugMessage("_chartTraderAccountSelector not found");
-					}
-					else
-						DebugMessage("_chartWindow not found");
-				});
+				_chartControl.Dispatcher.InvokeAsync(() => HookChartTraderAccountSelector());
 				
 				// Set as soon as the lookup is queued, not when it succeeds, so a missing window
 				// or selector is not retried on later calls.
